@@ -1,0 +1,14 @@
+using System.Windows;
+
+namespace KinectCameras
+{
+    /// <summary>
+    /// A bare Application subclass with no startup logic of its own.
+    /// </summary>
+    public class App : Application
+    {
+        public App() : base()
+        {
+        }
+    }
+}
