@@ -5,7 +5,7 @@ namespace KinectCameras
     /// <summary>
     /// A bare Application subclass with no startup logic of its own.
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
         public App() : base()
         {
