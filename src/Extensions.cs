@@ -38,21 +38,16 @@ namespace KinectStreams
 
             int colorPixelIndex = 0;
             // Maps the reliable range to 0..255 by integer division; with a maximum of 4500 the
-            // divider is 17, so 4500 gives 264, which the unchecked cast wraps to 8.
-            int divider = maxDepth / 256;
+            // divider is 18, so 4500 gives 250.
+            int divider = maxDepth / 256 + 1;
 
             if (showVideo)
             {
-                // On a fresh allocation this frame is not copied, so the first shown frame is
-                // black.
                 if (pixelDataForVideo == null || !(pixelDataForVideo.Count() == pixelData.Length))
                 {
                     pixelDataForVideo = new ushort[pixelData.Length];
                 }
-                else
-                {
-                    pixelData.CopyTo(pixelDataForVideo, 0);
-                }
+                pixelData.CopyTo(pixelDataForVideo, 0);
 
                 // Calibrated data, when present, replaces the raw depth in the shown picture.
                 if (showCalibratedData)
@@ -128,15 +123,13 @@ namespace KinectStreams
             for (int i = 0; i < infraredData.Length; ++i)
             {
                 ushort ir = infraredData[i];
-                // Keeps the top 9 of 16 bits; the byte cast drops the highest, so values from
-                // 32768 up wrap.
-                byte intensity = (byte)(ir >> 7);
+                // Keeps the top 9 of 16 bits, so values from 32768 up show at full intensity.
+                byte intensity = (byte)Math.Min(ir >> 7, 255);
 
                 pixels[colorPixelIndex++] = (byte)(intensity / 1); // Blue
                 pixels[colorPixelIndex++] = (byte)(intensity / 1); // Green   
-                // Divides by 0.4 to tint the image red; intensities above 102 exceed 255 and
-                // overflow the byte cast.
-                pixels[colorPixelIndex++] = (byte)(intensity / 0.4); // Red
+                // Divides by 0.4 to tint the image red; intensities above 102 stay at 255.
+                pixels[colorPixelIndex++] = (byte)Math.Min(intensity / 0.4, 255); // Red
 
                 // Skips the fourth byte, which Bgr32 ignores.
                 ++colorPixelIndex;

@@ -49,9 +49,12 @@ namespace KinectStreams
         private void Reader_MultiSourceFrameArrived(object sender, MultiSourceFrameArrivedEventArgs e)
         {
 
-            // Acquiring can give null when the frame is already gone, so each reference is used
-            // only under that assumption.
+            // Acquiring gives null when the frame is already gone; then there is nothing to draw.
             MultiSourceFrame reference = e.FrameReference.AcquireFrame();
+            if (reference == null)
+            {
+                return;
+            }
 
             // Color
             using (ColorFrame frame = reference.ColorFrameReference.AcquireFrame())

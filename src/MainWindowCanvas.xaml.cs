@@ -66,12 +66,12 @@ namespace KinectStreams
 
         private void prepareCanvasForUsers(uint numOfUsers)
         {
-            // Six colours, so more than six users runs past the end of this array.
+            // Six colours, used in turn when there are more than six users.
             var colors = new[] { new SolidColorBrush(Color.FromArgb(255, 128, 222, 234)), new SolidColorBrush(Color.FromArgb(255, 128, 203, 196)), new SolidColorBrush(Color.FromArgb(255, 165, 214, 167)), Brushes.Yellow, Brushes.Brown, Brushes.Orange };
 
             for (var i = 0; i < numOfUsers; i++)
             {
-                UserDesktop desktop = new UserDesktop(colors[i]);
+                UserDesktop desktop = new UserDesktop(colors[i % colors.Length]);
 
                 // Each desktop gets an equal column of the top 88% of the canvas; with a 1920 px
                 // width and 3 users each column is 640 px wide and starts at 0, 640 and 1280.
@@ -236,9 +236,8 @@ namespace KinectStreams
                 }
             }
 
-            // movedTouches is never cleared, so an id that gets reused after a move is always
-            // treated as moved.
             activeTouches.Remove(touchId);
+            movedTouches.RemoveAll(id => id == touchId);
 
         }
 
@@ -400,7 +399,11 @@ namespace KinectStreams
         {
             // Each click adds another set of desktops and another retweet zone on top of the
             // existing ones.
-            prepareCanvasForUsers(Convert.ToUInt16(numOfUsersTextBox.Text));
+            ushort numberOfUsers;
+            if (UInt16.TryParse(numOfUsersTextBox.Text, out numberOfUsers))
+            {
+                prepareCanvasForUsers(numberOfUsers);
+            }
         }
     }
 }

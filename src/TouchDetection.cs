@@ -196,14 +196,12 @@ namespace KinectStreams
                     {
                         calibratedDepthFrameData[i] = depthFrameData[i];
                     }
-                    // This check sits inside the pixel loop, so on the finishing frame only pixel
-                    // 0 gets filled before the method returns.
-                    if (numberOfFramesUsedForCalibration == OVERLAY_SIZE)
-                    {
-                        shouldCalibrate = false;
-                        calibratingWall = true;
-                        return true;
-                    }
+                }
+                if (numberOfFramesUsedForCalibration == OVERLAY_SIZE)
+                {
+                    shouldCalibrate = false;
+                    calibratingWall = true;
+                    return true;
                 }
             }
             else
@@ -339,9 +337,9 @@ namespace KinectStreams
 
             int differenceDepth = leftDepth - rightDepth;
             // Example: leftDepth 2000 and rightDepth 1000 give 1000/120 = 8 zones, and the
-            // leftover 40 mm is spread as 5 mm per zone. If the depth difference is under 120,
-            // zones is 0, and rowsDif / zones throws DivideByZeroException.
-            int zones = differenceDepth / TOUCHZONE_SIZE;
+            // leftover 40 mm is spread as 5 mm per zone. A depth difference under 120 still
+            // makes one zone, widened by the whole difference.
+            int zones = Math.Max(differenceDepth / TOUCHZONE_SIZE, 1);
             double zoneDifferences = Convert.ToDouble(differenceDepth % TOUCHZONE_SIZE) / Convert.ToDouble(zones);
 
 
@@ -423,9 +421,9 @@ namespace KinectStreams
                             removeTouches.Add(touch);
                         }
                         // framesWithTouchStable only grows when updates stay within
-                        // MIN_DIFF_TO_UPDATE_TOUCH. After 30, longpress fires again on every frame
-                        // until the touch moves or ends.
-                        if(touch.framesWithTouchStable > 30)
+                        // MIN_DIFF_TO_UPDATE_TOUCH. After 30, longpress fires on every frame that
+                        // updates the touch, until the touch moves or ends.
+                        if(touch.framesWithTouchStable > 30 && touch.framesWithoutTouch == 1)
                         {
                             Events.longpress(touch.touchId);
                         }
@@ -482,14 +480,14 @@ namespace KinectStreams
 
         /// <summary>
         /// Scans one sensor row for runs of pixels that differ from the background. When not
-        /// marking corners, the argument is a zone list index, so values up to 9 are read as zones
-        /// even while marking corners. Returns the number of runs with at least 4 pixels.
+        /// marking corners, the argument is a zone list index. Returns the number of runs with at
+        /// least 4 pixels.
         /// </summary>
         int isThereTouchInRow(int row)
         {
             int depthThresholdMax = 500;
             TouchZone touchZone;
-            if (calibratingWall == false || row < 10)
+            if (calibratingWall == false)
             {
                 touchZone = touchZones[row];
                 row = touchZone.index;
@@ -530,9 +528,15 @@ namespace KinectStreams
                     depthValues.Add(currentDepth);
                     indexValues.Add(currentIndex);
 
-                    // A run may skip up to 5 failing pixels before it ends. Each step writes one
-                    // overlay pixel, so the overlay stays aligned with i.
-                    while (notWorkingPixels <= 5)
+                    depthPixels[startIndex++] = 0;
+                    depthPixels[startIndex++] = 200;
+                    depthPixels[startIndex++] = 0;
+                    depthPixels[startIndex++] = 255;
+
+                    // A run may skip up to 5 failing pixels before it ends, and stops at the end of
+                    // the row. Each step writes one overlay pixel, so the overlay stays aligned
+                    // with i.
+                    while (notWorkingPixels <= 5 && i + traveledPixels < 511)
                     {
                         notWorkingPixels++;
                         traveledPixels++;
@@ -663,11 +667,11 @@ namespace KinectStreams
                 }
             }
             // While marking corners, the scan recurses one row upward until a row has no touch.
-            // That empty row's lower neighbour is recorded as the top of the finger. Row 0
-            // recurses to -1, which indexes zone -1.
+            // That empty row's lower neighbour is recorded as the top of the finger; a finger
+            // that reaches row 0 has its top there.
             if(calibratingWall && newTouchHasBegan)
             {
-                int checkIfOneRowBefore = isThereTouchInRow(row - 1);
+                int checkIfOneRowBefore = row > 0 ? isThereTouchInRow(row - 1) : 0;
                 if(checkIfOneRowBefore == 0)
                 {
                     currentTouchDepthIndexesForCalibration.Add(row);

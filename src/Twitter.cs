@@ -19,7 +19,7 @@ namespace KinectStreams
 
         /// <summary>
         /// These two lists are read from settings in parallel: entry i of each forms one account,
-        /// so they must always grow together.
+        /// so they must always grow together. An empty entry is a slot whose panel has no account.
         /// </summary>
         private static List<string> userAccessTokens = Properties.Settings.Default.userAccessTokens;
         private static List<string> userAccessTokenSecrets = Properties.Settings.Default.userAccessTokenSecrets;
@@ -28,15 +28,17 @@ namespace KinectStreams
         private static UserDesktop loginSender = null;
 
         /// <summary>
-        /// Rebuilds one account per saved token pair; numOfUsers does not limit the loop.
+        /// Rebuilds one account per saved token pair, in place of the ones built before;
+        /// numOfUsers does not limit the loop.
         /// </summary>
         public static void initialize(int numOfUsers)
         {
+            users.Clear();
             for (int i = 0; i < userAccessTokens.Count; i++)
             {
                 ITwitterCredentials credentials = Tweetinvi.Auth.CreateCredentials(consumerKey, consumerSecret,
                                                         userAccessTokens.ElementAt(i), userAccessTokenSecrets.ElementAt(i));
-                users.Add(User.GetAuthenticatedUser(credentials));
+                users.Add(userAccessTokens.ElementAt(i) == "" ? null : User.GetAuthenticatedUser(credentials));
             }
         }
 
@@ -56,15 +58,22 @@ namespace KinectStreams
             // Must follow loginNewUser, which sets authenticationContext and loginSender.
             ITwitterCredentials userCredentials = AuthFlow.CreateCredentialsFromVerifierCode(pin, authenticationContext);
 
-            Properties.Settings.Default.userAccessTokens.Add(userCredentials.AccessToken);
-            Properties.Settings.Default.userAccessTokenSecrets.Add(userCredentials.AccessTokenSecret);
+            // The account takes the waiting panel's slot; the slots before it stay empty until
+            // their panels log in.
+            int slot = loginSender.getIdentifier();
+            while (users.Count <= slot)
+            {
+                users.Add(null);
+                Properties.Settings.Default.userAccessTokens.Add("");
+                Properties.Settings.Default.userAccessTokenSecrets.Add("");
+            }
+            Properties.Settings.Default.userAccessTokens[slot] = userCredentials.AccessToken;
+            Properties.Settings.Default.userAccessTokenSecrets[slot] = userCredentials.AccessTokenSecret;
             Properties.Settings.Default.Save();
 
             IAuthenticatedUser authenticatedUser = User.GetAuthenticatedUser(userCredentials);
-            users.Add(authenticatedUser);
+            users[slot] = authenticatedUser;
 
-            // The new account is appended at index users.Count - 1, so the waiting panel only
-            // shows tweets if its identifier equals that index.
             loginSender.loadTweets();
             loginSender = null;
         }
@@ -80,8 +89,8 @@ namespace KinectStreams
         public static List<ITweet> getTweets(int userId)
         {
             // Negative identifiers are not caught here; an unset panel identifier of -1 passes
-            // this check.
-            if (userId > users.Count -1)
+            // this check. An empty slot has no account either.
+            if (userId > users.Count -1 || users.ElementAt(userId) == null)
             {
                 return null;
             }

@@ -108,8 +108,8 @@ namespace KinectStreams
                     cell.postedBy = tweet.CreatedBy.Name;
                     cell.tweetText = tweet.Text;
 
-                    // The identifier indexes the six-colour table, so it must lie in 0..5 here.
-                    cell.Background = colors[identifier];
+                    // The identifier picks one of the six colours in turn.
+                    cell.Background = colors[identifier % colors.Length];
                     cell.Height = cellHeight;
                     cell.Width = canvas.ActualWidth * 0.95;
                     Canvas.SetLeft(cell, canvas.ActualWidth * 0.025);

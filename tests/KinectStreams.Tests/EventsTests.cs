@@ -7,7 +7,10 @@ namespace KinectStreams.Tests
 {
     public class EventsTests
     {
-        private class RecordingReceiver : SimpleTouchReceiver
+        /// <summary>
+        /// Records what it is handed; like the wall window, it lifts the ignore when it starts.
+        /// </summary>
+        internal class RecordingReceiver : SimpleTouchReceiver
         {
             public List<string> calls = new List<string>();
 
@@ -15,8 +18,8 @@ namespace KinectStreams.Tests
             public void touchMoved(uint touchId, Point location) { calls.Add("moved " + touchId + " " + location.X + " " + location.Y); }
             public void touchHasEnded(uint touchId) { calls.Add("ended " + touchId); }
             public void longpressOccured(uint touchId, Point location) { calls.Add("longpress " + touchId + " " + location.X + " " + location.Y); }
-            public void setNumberOfUsers(uint numOfUsers) { }
-            public void start() { }
+            public void setNumberOfUsers(uint numOfUsers) { calls.Add("users " + numOfUsers); }
+            public void start() { calls.Add("start"); Events.disableTouchesIgnore(); }
         }
 
         [Fact]
