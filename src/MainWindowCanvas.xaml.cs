@@ -384,7 +384,7 @@ namespace KinectStreams
             Twitter.initialize(desktops.Count);
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void pinButton_Click(object sender, RoutedEventArgs e)
         {
             Twitter.authenticateUser(pinTextBox.Text);
         }
@@ -395,7 +395,7 @@ namespace KinectStreams
             desktop.loadTweets();
         }
 
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void numOfUsersButton_Click(object sender, RoutedEventArgs e)
         {
             // Each click adds another set of desktops and another retweet zone on top of the
             // existing ones.
