@@ -160,13 +160,13 @@ namespace KinectStreams
             }
             else
             {
-                UserDesktop desktop1 = findCorrespondingDesktop(location);
+                UserDesktop currentDesktop = findCorrespondingDesktop(location);
                 // Scrolls only when the old and new points are in the same desktop, so a finger
                 // crossing a boundary does not scroll either desktop.
-                UserDesktop desktop2 = findCorrespondingDesktop(previousPoint);
+                UserDesktop previousDesktop = findCorrespondingDesktop(previousPoint);
 
-                if (desktop1 != null && desktop2 != null && desktop1 == desktop2)
-                    desktop1.ScrollToVerticalOffset(desktop1.ContentVerticalOffset + (previousPoint.Y - location.Y));
+                if (currentDesktop != null && previousDesktop != null && currentDesktop == previousDesktop)
+                    currentDesktop.ScrollToVerticalOffset(currentDesktop.ContentVerticalOffset + (previousPoint.Y - location.Y));
             }
 
             if (previousPoint.X != location.X || previousPoint.Y != location.Y)
@@ -223,8 +223,8 @@ namespace KinectStreams
 
                             // Looks up the owner desktop by treating userId as an index into
                             // desktops.
-                            UserDesktop desktop1 = desktops.ElementAt(activeCell.userId);
-                            desktop1.showRetweetedInfo();
+                            UserDesktop ownerDesktop = desktops.ElementAt(activeCell.userId);
+                            ownerDesktop.showRetweetedInfo();
                         }
                         else
                         {
@@ -335,8 +335,8 @@ namespace KinectStreams
                     mainCanvas.Children.Add(tweetCell);
                 } else
                 {
-                    UserDesktop desktop1 = findCorrespondingDesktop(previousPoint);
-                    desktop1.showDetailForCell(activeCell);
+                    UserDesktop previousDesktop = findCorrespondingDesktop(previousPoint);
+                    previousDesktop.showDetailForCell(activeCell);
                 }
             }
         }
@@ -361,8 +361,8 @@ namespace KinectStreams
                     {
                         retweetZone.retweet(activeCell);
 
-                        UserDesktop desktop1 = desktops.ElementAt(activeCell.userId);
-                        desktop1.showRetweetedInfo();
+                        UserDesktop ownerDesktop = desktops.ElementAt(activeCell.userId);
+                        ownerDesktop.showRetweetedInfo();
                     }
                     else
                     {
