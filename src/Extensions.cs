@@ -62,7 +62,7 @@ namespace KinectStreams
                 for (int i = 0; i<pixelDataForVideo.Length; i++)
                 {
                     ushort depth = pixelDataForVideo[i];
-                    byte intensity = unchecked((byte)((depth >= minDepth && depth <= maxDepth) ? (depth / divider) : 0));
+                    byte intensity = (byte)((depth >= minDepth && depth <= maxDepth) ? (depth / divider) : 0);
 
                     pixels[colorPixelIndex++] = intensity;
                     pixels[colorPixelIndex++] = intensity;
@@ -126,8 +126,8 @@ namespace KinectStreams
                 // Keeps the top 9 of 16 bits, so values from 32768 up show at full intensity.
                 byte intensity = (byte)Math.Min(ir >> 7, 255);
 
-                pixels[colorPixelIndex++] = (byte)(intensity / 1); // Blue
-                pixels[colorPixelIndex++] = (byte)(intensity / 1); // Green   
+                pixels[colorPixelIndex++] = intensity; // Blue
+                pixels[colorPixelIndex++] = intensity; // Green   
                 // Divides by 0.4 to tint the image red; intensities above 102 stay at 255.
                 pixels[colorPixelIndex++] = (byte)Math.Min(intensity / 0.4, 255); // Red
 

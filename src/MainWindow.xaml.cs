@@ -126,7 +126,7 @@ namespace KinectStreams
         private void calibratedDataCheckBox_Click(object sender, RoutedEventArgs e)
         {
             // An indeterminate check box counts as unchecked.
-            Extensions.showCalibratedData = calibratedDataCheckBox.IsChecked.HasValue ? (bool)calibratedDataCheckBox.IsChecked : false;
+            Extensions.showCalibratedData = calibratedDataCheckBox.IsChecked == true;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace KinectStreams
             this.Background = new SolidColorBrush(Color.FromArgb(255, 220, 231, 117));
             // The label is sized from ActualWidth and ActualHeight, which are only known once the
             // zone is loaded.
-            this.Loaded += RetweetZone_Loaded; ;
+            this.Loaded += RetweetZone_Loaded;
         }
 
         private void RetweetZone_Loaded(object sender, RoutedEventArgs e)

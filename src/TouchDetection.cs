@@ -253,7 +253,7 @@ namespace KinectStreams
                     return;
                 }
 
-                int topCalibrationIndex = mostCalibratedIndex.HasValue ? mostCalibratedIndex.GetValueOrDefault() : 0;
+                int topCalibrationIndex = mostCalibratedIndex.Value;
 
                 foreach (var frame in curentTouch)
                 {
@@ -449,8 +449,7 @@ namespace KinectStreams
 
                             if (mostCount != null)
                             {
-                                int top = mostCount.GetValueOrDefault();
-                                application.setNumberOfUsers(Convert.ToUInt16(top));
+                                application.setNumberOfUsers(Convert.ToUInt16(mostCount.Value));
                                 application.start();
                                 shouldStartWall = false;
                                 numbersOfUsers.Clear();
@@ -470,7 +469,7 @@ namespace KinectStreams
                 }
                 else
                 {
-                    bool calibrated = calibrate(depthFrameData);
+                    calibrate(depthFrameData);
                 }
                 return pixels;
             }
@@ -634,7 +633,6 @@ namespace KinectStreams
                         else
                         {
                             newTouchHasBegan = true;
-                            var lastFrame = curentTouch.Last();
                             frameWithoutTouchCount = 0;
                             curentTouch.Add(touch);
                         }
