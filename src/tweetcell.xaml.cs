@@ -22,10 +22,10 @@ namespace KinectStreams
             DropShadowEffect myDropShadowEffect = new DropShadowEffect();
 
             myDropShadowEffect.Color = Color.FromRgb(0, 0, 0);
-            // Set the direction of where the shadow is cast to 270 degrees.
             myDropShadowEffect.BlurRadius = 20;
             myDropShadowEffect.ShadowDepth = 4;
 
+            // Set the direction of where the shadow is cast to 270 degrees.
             myDropShadowEffect.Direction = 270;
 
             this.Effect = myDropShadowEffect;
